@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,6 +9,27 @@ using Xunit;
 
 namespace GameDreamFactoryLauncher.Tests
 {
+    /// <summary>An app folder with its libs folder, removed afterwards with the launcher's resolver.</summary>
+    sealed class Folder : IDisposable
+    {
+        readonly string removed;
+
+        /// <param name="path">the app folder: .NET keeps an assembly by the path it was loaded from, so each test takes its own</param>
+        public Folder(string path, bool core = true)
+        {
+            var root = "/" + path.Split('/')[1];
+            removed = Directory.Exists(root) ? path : root;
+            Directory.CreateDirectory(path + "/IXBETRA.Libs");
+            if (core) File.Copy(Path.Combine(AppContext.BaseDirectory, "core/GameDreamFactoryAndroidCore.dll"), path + "/IXBETRA.Libs/GameDreamFactoryAndroidCore.dll");
+        }
+
+        public void Dispose()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve -= (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler), LauncherGame.Instance, "ResolveAssembly");
+            Directory.Delete(removed, true);
+        }
+    }
+
     public class LauncherTests
     {
         // A finalized game crashes the next one: every game stays referenced.
@@ -49,6 +71,59 @@ namespace GameDreamFactoryLauncher.Tests
             var message = (string)typeof(LauncherGame).GetField("errorMessage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
             Assert.Contains("/sdcard/!GameDreamFactory/IXBETRA.Libs/    [Not Found]", message);
             Assert.Contains("/storage/emulated/0/.!GameDreamFactory/IXBETRA.Libs/    [Not Found]", message);
+        }
+
+        [Theory]
+        [InlineData("/sdcard/!GameDreamFactory")]
+        [InlineData("/storage/card/.!GameDreamFactory")]
+        public void TheCoreIsFoundAndCreatedWithTheLaunchersOwnParts(string place)
+        {
+            Activity1.Current = new Activity1();
+            using (new Folder(place))
+            {
+                var game = Start();
+                dynamic core = game.CoreGame;
+                Assert.Same(game.Services.GetService(typeof(IGraphicsDeviceManager)), core.Graphics);
+                Assert.Same(game.GraphicsDevice, core.GraphicsDevice);
+                Assert.Same(game.Content, core.Content);
+                Assert.Same(game, core.Game);
+                Assert.Same(Activity1.Current, core.Activity);
+            }
+        }
+
+        [Fact]
+        public void AnAssemblyAskedForByNameIsHandedOutOfTheLibsFolder()
+        {
+            using (new Folder("/storage/resolve/!GameDreamFactory"))
+            {
+                var game = Start();
+                Assert.Same(game.CoreGame.GetType().Assembly, Assembly.Load("GameDreamFactoryAndroidCore"));
+            }
+        }
+
+        [Fact]
+        public void TheGameLoopReachesTheCore()
+        {
+            using (new Folder("/storage/loop/!GameDreamFactory"))
+            {
+                var game = Start();
+                dynamic core = game.CoreGame;
+                Assert.NotNull(core.Time);
+                Assert.Equal(1, core.Frames);
+                game.Exit();
+                game.Run();
+                Assert.True(core.Unloaded);
+            }
+        }
+
+        [Fact]
+        public void ALoadFailureIsLoggedBesideTheLibsFolder()
+        {
+            using (new Folder("/sdcard/!GameDreamFactory", false))
+            {
+                Assert.Null(Start().CoreGame);
+                Assert.Contains("FileNotFoundException", File.ReadAllText("/sdcard/!GameDreamFactory/log.txt"));
+            }
         }
     }
 }
