@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.Hardware;
+using Android.Locations;
+using Android.Views;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -124,6 +128,64 @@ namespace GameDreamFactoryLauncher.Tests
                 Assert.Null(Start().CoreGame);
                 Assert.Contains("FileNotFoundException", File.ReadAllText("/sdcard/!GameDreamFactory/log.txt"));
             }
+        }
+
+        [Fact]
+        public void ASensorReadingReachesTheCore()
+        {
+            using (new Folder("/storage/sensor/!GameDreamFactory"))
+            {
+                var activity = new Activity1();
+                var game = Start();
+                activity.RegisterListener(new Sensor(), SensorDelay.Game);
+                var values = new float[] { 1, 2, 3 };
+                ((SensorManager)activity.GetSystemService("sensor")).Listeners.Single().OnSensorChanged(new SensorEvent { Values = values });
+                Assert.Same(values, ((dynamic)game.CoreGame).SensorValues);
+            }
+        }
+
+        [Fact]
+        public void ALocationFixReachesTheCore()
+        {
+            using (new Folder("/storage/location/!GameDreamFactory"))
+            {
+                var activity = new Activity1();
+                var game = Start();
+                activity.RequestLocationUpdates("gps", 1000, 5);
+                var fix = new Location { Latitude = 31.2, Longitude = 121.5 };
+                ((LocationManager)activity.GetSystemService("location")).Listeners.Single().OnLocationChanged(fix);
+                Assert.Same(fix, ((dynamic)game.CoreGame).Location);
+            }
+        }
+
+        [Fact]
+        public void TheOptionsMenuGetsTheCoresItemsAndAChoiceReachesIt()
+        {
+            using (new Folder("/storage/menu/!GameDreamFactory"))
+            {
+                var activity = new Activity1();
+                var game = Start();
+                var menu = new Menu();
+                activity.OnCreateOptionsMenu(menu);
+                Assert.NotEmpty(menu.Items);
+                activity.OnOptionsItemSelected(menu.Items[1]);
+                Assert.Same(menu.Items[1], ((dynamic)game.CoreGame).MenuItem);
+            }
+        }
+
+        [Fact]
+        public void WithNoCoreReadingsFixesAndMenusDoNothing()
+        {
+            Start();
+            var activity = new Activity1();
+            activity.RegisterListener(new Sensor(), SensorDelay.Game);
+            activity.RequestLocationUpdates("gps", 1000, 5);
+            ((SensorManager)activity.GetSystemService("sensor")).Listeners.Single().OnSensorChanged(new SensorEvent { Values = new float[] { 1 } });
+            ((LocationManager)activity.GetSystemService("location")).Listeners.Single().OnLocationChanged(new Location());
+            var menu = new Menu();
+            Assert.True(activity.OnCreateOptionsMenu(menu));
+            Assert.Empty(menu.Items);
+            Assert.False(activity.OnOptionsItemSelected(new MenuItem()));
         }
     }
 }
