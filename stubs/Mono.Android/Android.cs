@@ -82,7 +82,6 @@ namespace Android.Hardware
 
     public class SensorEvent : Java.Lang.Object
     {
-        public Sensor Sensor;
         public IList<float> Values;
     }
 
@@ -111,7 +110,6 @@ namespace Android.Locations
 
     public class Location : Java.Lang.Object
     {
-        public string Provider;
         public double Latitude;
         public double Longitude;
     }
