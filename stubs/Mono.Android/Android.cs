@@ -59,7 +59,7 @@ namespace Android.Views
 
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
-            var item = new MenuItem { ItemId = itemId, Title = title };
+            var item = new MenuItem { ItemId = itemId };
             Items.Add(item);
             return item;
         }
@@ -68,7 +68,6 @@ namespace Android.Views
     public class MenuItem : Java.Lang.Object, IMenuItem
     {
         public int ItemId { get; set; }
-        public string Title;
     }
 }
 
