@@ -257,6 +257,7 @@ namespace GameDreamFactoryLauncher
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                System.IO.Directory.CreateDirectory(Separator + SdCardRoot + Separator + AppFolder);
                 System.IO.File.WriteAllText(Separator + SdCardRoot + Separator + AppFolder + "/log.txt", ex?.ToString() ?? "");
             }
         }

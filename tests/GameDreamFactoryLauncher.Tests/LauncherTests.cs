@@ -120,14 +120,18 @@ namespace GameDreamFactoryLauncher.Tests
             }
         }
 
-        [Fact]
-        public void ALoadFailureIsLoggedBesideTheLibsFolder()
+        [Theory]
+        [InlineData("/sdcard/!GameDreamFactory")]
+        [InlineData("/storage/log/.!GameDreamFactory")]
+        public void ALoadFailureIsLoggedInTheSdcardAppFolder(string place)
         {
-            using (new Folder("/sdcard/!GameDreamFactory", false))
+            var sdcard = Directory.Exists("/sdcard") ? "/sdcard/!GameDreamFactory" : "/sdcard";
+            using (new Folder(place, false))
             {
                 Assert.Null(Start().CoreGame);
                 Assert.Contains("FileNotFoundException", File.ReadAllText("/sdcard/!GameDreamFactory/log.txt"));
             }
+            if (Directory.Exists(sdcard)) Directory.Delete(sdcard, true);
         }
 
         [Fact]
