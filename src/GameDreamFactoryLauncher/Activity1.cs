@@ -161,7 +161,7 @@ namespace GameDreamFactoryLauncher
             {
                 dllPath = System.IO.Path.Combine(libsPath, assemblyName.Name + ".exe");
             }
-            return System.Reflection.Assembly.LoadFile(dllPath);
+            return System.IO.File.Exists(dllPath) ? System.Reflection.Assembly.LoadFile(dllPath) : null;
         }
 
 
