@@ -171,7 +171,7 @@ namespace GameDreamFactoryLauncher
             {
                 spriteBatch = new SpriteBatch(GraphicsDevice);
                 font = Content.Load<SpriteFont>("Font");
-                string fp = null;
+                string libsFolderPath = null;
                 try
                 {
                     var directories = System.IO.Directory.GetDirectories(Separator + StorageRoot);
@@ -186,11 +186,11 @@ namespace GameDreamFactoryLauncher
                                 {
                                     if (subDirectory.EndsWith(Separator + item, StringComparison.Ordinal))
                                     {
-                                        fp = Separator + directory + Separator + item + LibsFolder;
+                                        libsFolderPath = Separator + directory + Separator + item + LibsFolder;
                                         break;
                                     }
                                 }
-                                if (fp != null) break;
+                                if (libsFolderPath != null) break;
                             }
                         }
                         catch (Exception ex)
@@ -202,7 +202,7 @@ namespace GameDreamFactoryLauncher
                 catch (Exception) { }
 
 
-                if (fp == null)
+                if (libsFolderPath == null)
                 {
                     string downloadPath = Separator + SdCardRoot + Separator + DownloadFolder + Separator;
                     foreach (var item in appFolders)
@@ -210,13 +210,13 @@ namespace GameDreamFactoryLauncher
                         string[] candidates = new string[] { Separator + SdCardRoot + Separator, Separator + EmulatedStorageRoot + Separator, downloadPath + item + Separator, downloadPath };
                         for (int i = 0; i < candidates.Length; i++)
                         {
-                            fp = candidates[i] + item + LibsFolder;
-                            if (System.IO.Directory.Exists(fp)) break;
+                            libsFolderPath = candidates[i] + item + LibsFolder;
+                            if (System.IO.Directory.Exists(libsFolderPath)) break;
                         }
-                        if (System.IO.Directory.Exists(fp)) break;
+                        if (System.IO.Directory.Exists(libsFolderPath)) break;
                     }
                 }
-                if (!System.IO.Directory.Exists(fp))
+                if (!System.IO.Directory.Exists(libsFolderPath))
                 {
                     const string NotFoundTip = "    [Not Found]";
                     var error = Separator + EmulatedStorageRoot + Separator + AppFolder + LibsFolder + NotFoundTip + System.Environment.NewLine
@@ -225,7 +225,7 @@ namespace GameDreamFactoryLauncher
                     errorMessage = error + error.Replace(AppFolder, ".!GameDreamFactory");
                     return;
                 }
-                libsPath = fp;
+                libsPath = libsFolderPath;
                 AppDomain.CurrentDomain.AssemblyResolve += ResolveAssembly;
                 var types = System.Reflection.Assembly.LoadFile(libsPath + "GameDreamFactoryAndroidCore.dll").GetTypes();
                 Type type = null;
