@@ -258,7 +258,7 @@ namespace GameDreamFactoryLauncher
             {
                 Console.WriteLine(ex);
                 System.IO.Directory.CreateDirectory(Separator + SdCardRoot + Separator + AppFolder);
-                System.IO.File.WriteAllText(Separator + SdCardRoot + Separator + AppFolder + "/log.txt", ex?.ToString() ?? "");
+                System.IO.File.WriteAllText(Separator + SdCardRoot + Separator + AppFolder + "/log.txt", ex.ToString());
             }
         }
 
